@@ -18,7 +18,7 @@ namespace SelreDex.Crypto
         /// <returns></returns>
         /// <remarks>
         /// Input byte[] { 0x03, 0x05, 0xFF, 0x00, 0x19, 0x27, 0x32 }
-        /// Result: "BQX/ABknMg=="
+        /// Result: "AwX/ABknMg=="
         /// </remarks>
         public static string ToBase64(this byte[] source)
         {
@@ -35,7 +35,7 @@ namespace SelreDex.Crypto
         /// <returns></returns>
         /// <remarks>
         /// Input byte[] { 0x03, 0x05, 0xFF, 0x00, 0x19, 0x27, 0x32 }
-        /// Result: "BQX/ABknMg=="
+        /// Result: "AwX/ABknMg=="
         /// </remarks>
         public static string ToBase64(this ReadOnlySpan<byte> source)
         {

@@ -23,7 +23,7 @@ namespace SelreDex.Crypto
                throw new ArgumentOutOfRangeException(nameof(data), "the length of data should be 4!!!");
             
             int result = 0;
-            if(order == ByteOrders.LowerEndian)
+            if(order == ByteOrders.LittleEndian)
                 result = (data[0] & 0xFF) | ((data[1] & 0xFF) << 8) | ((data[2] & 0xFF) << 0x10) | ((data[3] & 0xFF) << 0x18);
             else
                 result = ((data[0] & 0xFF) << 0x18) | ((data[1] & 0xFF) << 0x10) | ((data[2] & 0xFF) << 8) | (data[3] & 0xFF);
@@ -59,7 +59,7 @@ namespace SelreDex.Crypto
                throw new ArgumentOutOfRangeException(nameof(data), "the length of data should be 2!!!");
             
             short result = 0;
-            if(order == ByteOrders.LowerEndian)
+            if(order == ByteOrders.LittleEndian)
                 result = (short)((data[0] & 0xFF) | ((data[1] & 0xFF) << 8));
             else
                 result = (short)(((data[0] & 0xFF) << 8) | (data[1] & 0xFF));
@@ -95,7 +95,7 @@ namespace SelreDex.Crypto
                throw new ArgumentOutOfRangeException(nameof(data), "the length of data should be 8!!!");
             
             long result = 0;
-            if(order == ByteOrders.LowerEndian)
+            if(order == ByteOrders.LittleEndian)
                 result = (long)data[0] & 0xFF | ((long)(data[1] & 0xFF) << 8) | ((long)(data[2] & 0xFF) << 16) | ((long)(data[3] & 0xFF) << 24) | 
                         ((long)(data[4] & 0xFF) << 32) | ((long)(data[5] & 0xFF) << 40) | ((long)(data[6] & 0xFF) << 48) | ((long)(data[7] & 0xFF) << 56);
             else

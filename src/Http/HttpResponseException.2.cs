@@ -3,7 +3,7 @@ namespace SelreDex.Crypto.Http
     /// <summary>
     /// 表示  http 1.1 响应报文出错。
     /// </summary>
-    public class HttpResponseException : Exception
+    public partial class HttpResponseException
     {
         /// <summary>
         /// 表示错误的响应报文或者 响应 code 字段不为 SUCCESS。
@@ -45,6 +45,7 @@ namespace SelreDex.Crypto.Http
             // HttpStatusCode marks a transport-level failure rather than an error code from the
             // reply body.
             HttpStatusCode = statusCode;
+            StatusCode = statusCode;
         }
     }
 }

@@ -2,16 +2,8 @@ using System.Net;
 
 namespace SelreDex.Crypto.Http
 {
-    public class HttpResponseException : ApplicationException
+    public partial class HttpResponseException : ApplicationException
     {
-        /// <summary>
-        /// This constructor carries the error with status OK.
-        /// </summary>
-        public HttpResponseException(string error)
-            : this(HttpStatusCode.OK, error)
-        {
-        }
-
         /// <summary>
         /// The message is the enum name, so NotFound gives "NotFound".
         /// </summary>
@@ -19,24 +11,21 @@ namespace SelreDex.Crypto.Http
             : base(statusCode.ToString())
         {
             StatusCode = statusCode;
+            HttpStatusCode = statusCode;
         }
 
         public HttpResponseException(HttpStatusCode statusCode, Exception innerException)
             : base(statusCode.ToString(), innerException)
         {
             this.StatusCode = statusCode;
-        }
-
-        public HttpResponseException(HttpStatusCode statusCode, string error)
-            : base(error)
-        {
-            this.StatusCode = statusCode;
+            this.HttpStatusCode = statusCode;
         }
 
         public HttpResponseException(HttpStatusCode statusCode, string error, Exception innerException)
             : base(error, innerException)
         {
             this.StatusCode = statusCode;
+            this.HttpStatusCode = statusCode;
         }
 
         public HttpStatusCode StatusCode { get; private set; }

@@ -43,11 +43,11 @@ namespace SelreDex.Crypto.Http
 
         public T EncryptObject<T>(IEncryptor encryptor, T data, string charset) where T : class
         {
-            throw new NotImplementedException();
+            return data;
         }
         public T DecryptObject<T>(IEncryptor encryptor, T data, string charset) where T : class
         {
-            throw new NotImplementedException();
+            return data;
         }
     }
 }
