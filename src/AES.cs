@@ -137,7 +137,10 @@ namespace SelreDex.Crypto
                 aes.KeySize   = (int)_size;
                 aes.Padding   = _padding;
                 aes.Mode      = _mode;
-                return aes.CreateDecryptor(_passphrase, _iv).TransformFinalBlock(cipherText, 0, cipherText.Length);
+                using(var decryptor = aes.CreateDecryptor(_passphrase, _iv))
+                {
+                    return decryptor.TransformFinalBlock(cipherText, 0, cipherText.Length);
+                }
             }
         }
 
@@ -157,7 +160,10 @@ namespace SelreDex.Crypto
                 aes.KeySize   = (int)_size;
                 aes.Padding   = _padding;
                 aes.Mode      = _mode;
-                return aes.CreateEncryptor(_passphrase, _iv).TransformFinalBlock(plainText, 0, plainText.Length);
+                using(var encryptor = aes.CreateEncryptor(_passphrase, _iv))
+                {
+                    return encryptor.TransformFinalBlock(plainText, 0, plainText.Length);
+                }
             }
         }
 

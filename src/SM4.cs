@@ -37,9 +37,9 @@ namespace SelreDex.Crypto
             // Keys that are not 16 bytes go through FillPassphrase. A 10-byte key gets 6 zero
             // bytes appended, and a 20-byte key keeps only its first 16.
             this._passphrase = IsPassphraseLengthValid(passphrase) ? passphrase : FillPassphrase(passphrase);
-            // A null iv is stored as an empty array, and ECB never uses it. A non-null iv of the
-            // wrong length is padded or truncated to 16 bytes, the same way as the key.
-            this._iv = iv == null ? Array.Empty<byte>() : (IsIVLengthValid(iv) ? iv : FillIV(iv));
+            // A null iv becomes 16 zero bytes, and ECB never uses it. An iv of the wrong length is
+            // padded or truncated to 16 bytes, the same way as the key.
+            this._iv = IsIVLengthValid(iv) ? iv : FillIV(iv);
         }
 
         /// <summary>

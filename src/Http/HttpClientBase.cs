@@ -95,10 +95,10 @@ public abstract class HttpClientBase : IDisposable
     /// <returns><typeparamref name="R"/> 的一个实例</returns>
     public async Task<R?> PostAsync<R>(string path, object data, CancellationToken cancellationToken = default) where R : class
     {
-        // Joining onto an empty string gives the path a single leading slash and drops any
-        // trailing one, for example "v3/pay/" becomes "/v3/pay". The subclass still receives the
-        // untouched path.
-        var result = await _client.PostAsync("".ConcatPathSegments(path), GetPostObject(path, data), cancellationToken);
+        // The path is joined onto the base address, keeping any path prefix it has, and a trailing
+        // slash is dropped: "v3/pay/" on "https://host/api/" gives "https://host/api/v3/pay". The
+        // subclass still receives the untouched path.
+        var result = await _client.PostAsync((_client.BaseAddress?.AbsoluteUri ?? "").ConcatPathSegments(path), GetPostObject(path, data), cancellationToken);
         // Any status outside 200-299 throws the exception that ThrowResponseException builds, so
         // subclasses see only successful bodies.
         if (!result.IsSuccessStatusCode)
@@ -115,9 +115,9 @@ public abstract class HttpClientBase : IDisposable
     public async Task<R?> GetAsync<R>(string path, object data, CancellationToken cancellationToken = default) where R : class
     {
         // The subclass returns the full relative target, query included, which then gets the same
-        // leading-slash handling as in PostAsync.
+        // joining onto the base address as in PostAsync.
         var query = GetGetObject(path, data);
-        var result = await _client.GetAsync("".ConcatPathSegments(query), cancellationToken);
+        var result = await _client.GetAsync((_client.BaseAddress?.AbsoluteUri ?? "").ConcatPathSegments(query), cancellationToken);
         if (!result.IsSuccessStatusCode)
         {
             //抛出网络异常

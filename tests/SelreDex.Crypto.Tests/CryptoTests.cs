@@ -33,6 +33,9 @@ namespace SelreDex.Crypto.Tests
             var key = SM4.GenerateSecretKey();
             var cbc = new SM4(key.Key, key.IV);
             Assert.Equal(Text, cbc.Decrypt(cbc.Encrypt(Text)));
+
+            var noIv = new SM4(key.Key);
+            Assert.Equal(Text, noIv.Decrypt(noIv.Encrypt(Text)));
         }
 
         [Theory]

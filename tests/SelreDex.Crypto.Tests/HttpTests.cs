@@ -71,11 +71,11 @@ namespace SelreDex.Crypto.Tests
 
             var posted = await client.PostAsync<Item>("v3/pay/", new Item { Value = "secret", Label = "label" });
             Assert.Equal(("secret", "label"), (posted!.Value, posted.Label));
-            Assert.StartsWith("POST /v3/pay {", requests[0]);
+            Assert.StartsWith("POST /api/v3/pay {", requests[0]);
             Assert.DoesNotContain("secret", requests[0]);
 
             var got = await client.GetAsync<Item>("v3/pay", 7);
-            Assert.Equal("/v3/pay?id=7", got!.Label);
+            Assert.Equal("/api/v3/pay?id=7", got!.Label);
         }
 
         [Fact]
@@ -117,7 +117,7 @@ namespace SelreDex.Crypto.Tests
             private readonly IEncryptor _cipher;
 
             public ApiClient(HttpMessageHandler handler, IObjectEncryptor encryptor, IEncryptor cipher)
-                : base(new HttpClient(handler) { BaseAddress = new Uri("http://localhost/") })
+                : base(new HttpClient(handler) { BaseAddress = new Uri("http://localhost/api/") })
             {
                 Encryptor = encryptor;
                 _cipher = cipher;
