@@ -5,14 +5,14 @@ namespace SelreDex.Crypto.Http
     /// </summary>
     public interface IObjectEncryptor : IEncryptor
     {
-        //
-        // 摘要:
-        //     Encrypts the object using the given encryptor.
+        /// <summary>
+        /// Encrypts the object using the given encryptor.
+        /// </summary>
         T EncryptObject<T>(IEncryptor encryptor, T data, string charset) where T : class;
 
-        //
-        // 摘要:
-        //     Decrypts the object using the given encryptor.
+        /// <summary>
+        /// Decrypts the object using the given encryptor.
+        /// </summary>
         T DecryptObject<T>(IEncryptor encryptor, T data, string charset) where T : class;
     }
 }
