@@ -30,7 +30,7 @@ namespace SelreDex.Crypto
         }
 
         /// <summary>
-        /// Length of PassphraseB should be 128, 192 or 256 bits(16, 24 or 32 bytes)
+        /// Length of passphrase should be 128, 192 or 256 bits(16, 24 or 32 bytes)
         /// </summary>
         /// <param name="passphrase"></param>
         /// <returns></returns>

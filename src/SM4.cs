@@ -183,7 +183,7 @@ namespace SelreDex.Crypto
             }
 
             IBufferedCipher bufferedCipher;
-            ICipherParameters paraMeters;
+            ICipherParameters parameters;
             // Only CBC and ECB are supported. CBC uses the stored iv, and ECB ignores it.
             switch (mode)
             {
@@ -191,13 +191,13 @@ namespace SelreDex.Crypto
                     bufferedCipher = blockCipherPadding == null ?
                         new Org.BouncyCastle.Crypto.BufferedBlockCipher(new CbcBlockCipher(new SM4Engine())) :
                         new Org.BouncyCastle.Crypto.Paddings.PaddedBufferedBlockCipher(new CbcBlockCipher(new SM4Engine()), blockCipherPadding);
-                    paraMeters = new ParametersWithIV(new KeyParameter(_passphrase, 0, _passphrase.Length), _iv);
+                    parameters = new ParametersWithIV(new KeyParameter(_passphrase, 0, _passphrase.Length), _iv);
                     break;
                 case CipherMode.ECB:
                     bufferedCipher = blockCipherPadding == null ?
                         new Org.BouncyCastle.Crypto.BufferedBlockCipher(new SM4Engine()) :
                         new Org.BouncyCastle.Crypto.Paddings.PaddedBufferedBlockCipher(new SM4Engine(), blockCipherPadding);
-                    paraMeters = new KeyParameter(_passphrase, 0, _passphrase.Length);
+                    parameters = new KeyParameter(_passphrase, 0, _passphrase.Length);
                     break;
                 case CipherMode.OFB:
                 case CipherMode.CFB:
@@ -205,7 +205,7 @@ namespace SelreDex.Crypto
                 default:
                     throw new NotSupportedException("The cipher mode is not supported!!!");
             }
-            return new Tuple<IBufferedCipher, ICipherParameters>(bufferedCipher, paraMeters);
+            return new Tuple<IBufferedCipher, ICipherParameters>(bufferedCipher, parameters);
         }
 
         #region static method
