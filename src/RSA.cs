@@ -522,7 +522,7 @@ namespace SelreDex.Crypto
             return algorithm switch
             {
                 HashAlgorithms.Default => _algorithm,
-                HashAlgorithms.SHA256  => System.Security.Cryptography.HashAlgorithmName.SHA256,
+                HashAlgorithms.SHA256  => HashAlgorithmName.SHA256,
                 HashAlgorithms.SHA384  => HashAlgorithmName.SHA384,
                 HashAlgorithms.SHA512  => HashAlgorithmName.SHA512,
                 HashAlgorithms.SHA1    => HashAlgorithmName.SHA1,

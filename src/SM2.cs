@@ -188,7 +188,7 @@ namespace SelreDex.Crypto
         /// </summary>
         public byte[] Sign(byte[] plainText, HashAlgorithms algorithm = HashAlgorithms.Default)
         {
-            var signer = new Org.BouncyCastle.Crypto.Signers.SM2Signer(ConvertToIDigest(algorithm));
+            var signer = new SM2Signer(ConvertToIDigest(algorithm));
 
             signer.Init(true, GetCipherParameters(true));
             signer.BlockUpdate(plainText, 0, plainText.Length);
@@ -198,7 +198,7 @@ namespace SelreDex.Crypto
 
         public bool Verify(byte[] plainText, byte[] signatureText, HashAlgorithms algorithm = HashAlgorithms.Default)
         {
-            var signer = new Org.BouncyCastle.Crypto.Signers.SM2Signer(ConvertToIDigest(algorithm));
+            var signer = new SM2Signer(ConvertToIDigest(algorithm));
 
             signer.Init(false, GetCipherParameters(false));
             signer.BlockUpdate(plainText, 0, plainText.Length);

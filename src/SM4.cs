@@ -189,14 +189,14 @@ namespace SelreDex.Crypto
             {
                 case CipherMode.CBC:
                     bufferedCipher = blockCipherPadding == null ?
-                        new Org.BouncyCastle.Crypto.BufferedBlockCipher(new CbcBlockCipher(new SM4Engine())) :
-                        new Org.BouncyCastle.Crypto.Paddings.PaddedBufferedBlockCipher(new CbcBlockCipher(new SM4Engine()), blockCipherPadding);
+                        new BufferedBlockCipher(new CbcBlockCipher(new SM4Engine())) :
+                        new PaddedBufferedBlockCipher(new CbcBlockCipher(new SM4Engine()), blockCipherPadding);
                     parameters = new ParametersWithIV(new KeyParameter(_passphrase, 0, _passphrase.Length), _iv);
                     break;
                 case CipherMode.ECB:
                     bufferedCipher = blockCipherPadding == null ?
-                        new Org.BouncyCastle.Crypto.BufferedBlockCipher(new SM4Engine()) :
-                        new Org.BouncyCastle.Crypto.Paddings.PaddedBufferedBlockCipher(new SM4Engine(), blockCipherPadding);
+                        new BufferedBlockCipher(new SM4Engine()) :
+                        new PaddedBufferedBlockCipher(new SM4Engine(), blockCipherPadding);
                     parameters = new KeyParameter(_passphrase, 0, _passphrase.Length);
                     break;
                 case CipherMode.OFB:
